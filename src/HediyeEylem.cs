@@ -474,7 +474,7 @@ namespace Dovme
             float hiz = Hiz(dovmeSira);
             string metin = YaziDamga.Temizle(ad);
             if (metin.Length == 0) metin = "?";
-            var rt = YaziDamga.Yaz(metin, yazi, yedekYazi, cift: false, genislik: 160);
+            var rt = YaziDamga.Yaz(metin, yazi, yedekYazi, acikZemin: false, px: 160);
             if (!rt) yield break;
             // Width grows 1.2 cm per letter, kept between 7 and 15 cm: 5 letters give 9.5 cm, 2
             // letters give 7 cm, 10 letters give 15 cm. The height follows the texture's aspect.
@@ -508,7 +508,7 @@ namespace Dovme
                 // Without a photo, the first letter of the cleaned name is stamped, or "?" when
                 // nothing is left.
                 harf = YaziDamga.Yaz(m.Length > 0 ? m.Substring(0, 1).ToUpperInvariant() : "?",
-                                      yedekYazi, yedekYazi, cift: true, genislik: 256);
+                                      yedekYazi, yedekYazi, acikZemin: true, px: 256);
                 resim = harf;
             }
             if (!resim) yield break;

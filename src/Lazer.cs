@@ -410,7 +410,8 @@ namespace Dovme
             Gizle(planda);
 
             // Hits only layer 6 within 5 m and ignores triggers.
-            Temas = girdi && Physics.Raycast(kam.ScreenPointToRay(ekran), out var hit, 5f,
+            RaycastHit hit = default;
+            Temas = girdi && Physics.Raycast(kam.ScreenPointToRay(ekran), out hit, 5f,
                                              1 << 6, QueryTriggerInteraction.Ignore);
 
             // Pozisyon + rotasyon
