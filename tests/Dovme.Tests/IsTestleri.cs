@@ -223,6 +223,11 @@ public class IsTestleri : Sahneli
         Oran(0.5f);
         Kare(1);
         Assert.Contains(Yazilar(), t => t.Contains("Mürekkep %50"));
+        Oran(0.01f);
+        Sure(4.1f);
+        Assert.Contains("TERTEMİZ!", Yazilar());
+        Sure(3.1f);
+        Assert.DoesNotContain("TERTEMİZ!", Yazilar());
     }
 
     [Fact]
