@@ -101,9 +101,8 @@ namespace UnityEngine
             set { klip = value; if (value) durumlar[value.name] = new AnimationState { length = value.length }; }
         }
         public AnimationState this[string ad] => durumlar.TryGetValue(ad, out var s) ? s : null;
-        public bool isPlaying { get; private set; }
         public bool Play() => clip && Play(clip.name);
-        public bool Play(string ad) => isPlaying = this[ad] != null;
+        public bool Play(string ad) => this[ad] != null;
         public void Sample() { }
     }
 

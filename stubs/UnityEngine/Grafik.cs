@@ -208,7 +208,6 @@ namespace UnityEngine
         public Texture2D(int w, int h, TextureFormat f, bool mip) { Boyutla(w, h); }
 
         public Color GetPixel(int x, int y) => piksel[Sinir(y, height) * width + Sinir(x, width)];
-        public Color[] GetPixels() => (Color[])piksel.Clone();
         public void SetPixel(int x, int y, Color c) => piksel[y * width + x] = c;
         public void SetPixels(Color[] c) => Array.Copy(c, piksel, piksel.Length);
         public void Apply() { }

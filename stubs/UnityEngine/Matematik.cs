@@ -203,7 +203,6 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI, Deg2Rad = PI / 180f, Rad2Deg = 180f / PI;
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int f) => Math.Abs(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
@@ -236,11 +235,9 @@ namespace UnityEngine
     /// <summary>Tohumlu rastgele sayılar (Unity'nin Random'u gibi paylaşılan tek durum).</summary>
     public static class Random
     {
-        static System.Random r = new System.Random(1234);
-        public static void InitState(int tohum) => r = new System.Random(tohum);
+        static readonly System.Random r = new System.Random(1234);
         public static float value => (float)r.NextDouble();
         public static float Range(float a, float b) => a + (b - a) * value;
-        public static int Range(int a, int b) => b > a ? r.Next(a, b) : a;
         public static Vector3 insideUnitSphere
         {
             get
