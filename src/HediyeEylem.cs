@@ -480,7 +480,7 @@ namespace Dovme
             // letters give 7 cm, 10 letters give 15 cm. The height follows the texture's aspect.
             float yc = Mathf.Clamp(0.035f + metin.Length * 0.012f, 0.07f, 0.15f);
             var boy = new Vector2(yc, yc * rt.height / rt.width);
-            if (!TemizYer(yc * 0.55f, out var yer)) { rt.Release(); yield break; }
+            if (!TemizYer(yc * 0.55f, out var yer)) { rt.Release(); Destroy(rt); yield break; }
             oyun.MusteriOlay("isim");
             Sesler.Cal(Sesler.Vin(), 0.4f, 1.3f);
             yield return Bas(rt, false, yer, boy, 0.035f, 2.2f, hiz, ad, avatar);
@@ -513,7 +513,7 @@ namespace Dovme
             }
             if (!resim) yield break;
             // The search radius is 0.6 of the 8.5 cm photo size.
-            if (!TemizYer(0.051f, out var yer)) { if (harf) harf.Release(); yield break; }
+            if (!TemizYer(0.051f, out var yer)) { if (harf) { harf.Release(); Destroy(harf); } yield break; }
             oyun.MusteriOlay("foto");
             float yc = 0.085f;
             yield return Bas(resim, true, yer, new Vector2(yc, yc), 0.035f, 2.6f, hiz, ad, avatar);

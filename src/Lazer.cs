@@ -533,7 +533,7 @@ namespace Dovme
                 if (Kilitli || AsiriIsindi) ren = yanip ? new Color(4f, 0.25f, 0.15f) : new Color(0.6f, 0.05f, 0.03f);
                 else if (UcAktif) ren = new Color(3.5f, 2.4f, 0.6f);   // uc gucu
                 else ren = Color.Lerp(ates ? new Color(0.8f, 3.5f, 1.6f) : new Color(0.4f, 2.2f, 2.6f),
-                                          new Color(4f, 1.2f, 0.2f), Mathf.SmoothStep(0.5f, 1f, Isi));
+                                          new Color(4f, 1.2f, 0.2f), Mathf.SmoothStep(0f, 1f, (Isi - 0.5f) * 2f));
                 // The existing block is read first so other per-renderer properties survive.
                 halka.GetPropertyBlock(halkaMpb);
                 halkaMpb.SetColor("_EmissionColor", ren);

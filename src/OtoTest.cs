@@ -243,9 +243,9 @@ namespace Dovme
                     if (ayniHedef > 4.5f)
                     {
                         tabu.Add((hedef, Time.time + 25f));
-                        ayniHedef = 0f;
                         m.UV(hedef, (kam.transform.position - hedef).normalized, out Vector2 uvt);
                         Debug.Log($"KK otomatik: silinemeyen nokta bırakıldı {hedef} · okunan {m.Murekkep(uvt):0.00} · uv {uvt} · lazer temas {lz.Temas} · isabet uzaklığı {(lz.Nokta - hedef).magnitude:0.000} · ateş {atesSure:0.0}/{ayniHedef:0.0} sn");
+                        ayniHedef = 0f;
                         atesSure = 0f;
                     }
                 }
