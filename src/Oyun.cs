@@ -59,9 +59,9 @@ namespace Dovme
             ana = new Poz { p = Kamera.transform.position, r = Kamera.transform.rotation, lens = Kamera.focalLength };
             yakin = PlanOku("Plan_Yakin", ana);
             genis = PlanOku("Plan_Genis", ana);
-            DeriBoyasi pb = FindFirstObjectByType<DeriBoyasi>();
-            if (!pb) { Debug.LogError("KK: DeriBoyasi yok (Kurulum çalıştırılmalı)"); return; }
-            GameObject go = pb.gameObject;
+            DeriBoyasi db = FindFirstObjectByType<DeriBoyasi>();
+            if (!db) { Debug.LogError("KK: DeriBoyasi yok (Kurulum çalıştırılmalı)"); return; }
+            GameObject go = db.gameObject;
 
             // The head must be found before AnaKameraYakinlastir, which returns early without it.
             Kafa = Bul(go.transform, "head");
@@ -74,7 +74,7 @@ namespace Dovme
             Maske = gameObject.AddComponent<DovmeMaske>();
             // Maske must exist before the laser, which is built on it. An early return leaves
             // AnaLazer null, and Update stays idle until Maske is ready.
-            if (!Maske.Kur(pb)) return;
+            if (!Maske.Kur(db)) return;
 
             GameObject tabanca = GameObject.Find("Lazer_Tabanca");
             if (!tabanca) { Debug.LogError("KK: Lazer_Tabanca yok"); return; }
@@ -98,14 +98,13 @@ namespace Dovme
             Vector3 odak = Kafa.position;
             Kamera.focalLength = ana.lens * YAKINLIK;
             // Using the original up vector keeps the camera's roll while it turns to the head.
-            Vector3 kafayaDogru = ana.r * Vector3.up;
-            Quaternion bak = Quaternion.LookRotation(odak - ana.p, kafayaDogru);
+            Quaternion bak = Quaternion.LookRotation(odak - ana.p, ana.r * Vector3.up);
             float yar = Mathf.Tan(Kamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
             // This tilts the view so the head lands at 54% of screen height instead of the centre.
             // Example: with a 40° field of view, tan 20° = 0.364, and atan(2 × 0.04 × 0.364) ≈
             // 1.67°.
-            float afi = Mathf.Atan(2 * (ODAK_EKRAN_Y - 0.5f) * yar) * Mathf.Rad2Deg;
-            bak = Quaternion.AngleAxis(afi, bak * Vector3.right) * bak;
+            float egim = Mathf.Atan(2 * (ODAK_EKRAN_Y - 0.5f) * yar) * Mathf.Rad2Deg;
+            bak = Quaternion.AngleAxis(egim, bak * Vector3.right) * bak;
             ana = new Poz { p = ana.p, r = bak, lens = Kamera.focalLength };
             Kamera.transform.SetPositionAndRotation(ana.p, ana.r);
         }
