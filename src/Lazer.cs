@@ -25,12 +25,12 @@ namespace Dovme
         private DovmeMaske maske;
 
         // Yerel geometri (tabanca parcalarinin merkezlerinden okunur)
-        private Vector3 namluYerel, altYerel, merceYerel;
+        private Vector3 namluYerel, altYerel, mercekYerel;
         private Quaternion eksenTers;   // LookRotation(namlu, -alt)^-1
         private Vector3 bekleP;
         private Quaternion bekleR;
         private Vector3 olcek;
-        private Transform merceT, kabzaDipT;
+        private Transform mercekT, kabzaDipT;
 
         // Durum halkasi
         private Renderer halka;
@@ -70,26 +70,26 @@ namespace Dovme
             olcek = transform.localScale;
             bekleP = transform.position;
             bekleR = transform.rotation;
-            var kay = Bul("LT_Arka_Kapak");
+            var kapak = Bul("LT_Arka_Kapak");
             var kb = Bul("LT_Kabza_Dip");
             var mc = Bul("LT_Lens");
-            kabzaDipT = kb; merceT = mc;
-            Vector3 kaydinIci = transform.InverseTransformPoint(Merkez(kay));
+            kabzaDipT = kb; mercekT = mc;
+            Vector3 kapakYerel = transform.InverseTransformPoint(Merkez(kapak));
             // The back cap lies behind the pivot, so pointing from it through the pivot gives the
             // barrel direction.
-            namluYerel = (-kaydinIci).normalized;                            // namlu: kaydin disi
+            namluYerel = (-kapakYerel).normalized;                            // namlu: kapagin tersi
             altYerel = Vector3.ProjectOnPlane(transform.InverseTransformPoint(Merkez(kb)), namluYerel).normalized;
-            merceYerel = transform.InverseTransformPoint(Merkez(mc));
+            mercekYerel = transform.InverseTransformPoint(Merkez(mc));
             // Inverse of the model's own frame, with forward along namluYerel and up along
             // -altYerel. Multiplying LookRotation(namluHedef, -yuk) by this points the local
             // barrel at namluHedef and the local grip direction toward yuk, whatever axes the
             // model was authored with.
             eksenTers = Quaternion.Inverse(Quaternion.LookRotation(namluYerel, -altYerel));
-            var hlq = Bul("LT_Durum_Halkasi");
-            if (hlq) halka = hlq.GetComponent<Renderer>();
+            var halkaT = Bul("LT_Durum_Halkasi");
+            if (halkaT) halka = halkaT.GetComponent<Renderer>();
             halkaMpb = new MaterialPropertyBlock();
-            var tq = Bul("LT_Tetik_Kok");
-            if (tq) tetik = tq.GetComponent<Animation>();
+            var tetikT = Bul("LT_Tetik_Kok");
+            if (tetikT) tetik = tetikT.GetComponent<Animation>();
             sanalImlec = new Vector2(Screen.width * 0.5f, Screen.height * 0.6f);
             sonFare = Mouse.current != null ? Mouse.current.position.ReadValue() : Vector2.zero;
             EfektKur();
@@ -316,8 +316,8 @@ namespace Dovme
                 Vector3 n2 = Vector3.Cross(yon, n1);
                 for (int c = 0; c <= KABLO_CEVRE; c++)
                 {
-                    float acv = c / (float)KABLO_CEVRE * Mathf.PI * 2;
-                    Vector3 d = n1 * Mathf.Cos(acv) + n2 * Mathf.Sin(acv);
+                    float aci = c / (float)KABLO_CEVRE * Mathf.PI * 2;
+                    Vector3 d = n1 * Mathf.Cos(aci) + n2 * Mathf.Sin(aci);
                     kv[h * (KABLO_CEVRE + 1) + c] = nokta + d * yaricap;
                     kn[h * (KABLO_CEVRE + 1) + c] = d;
                 }
@@ -438,7 +438,7 @@ namespace Dovme
             transform.rotation = Quaternion.Slerp(transform.rotation, hedefR, h);
 
             // Isinma / sogutma
-            if (AsiriIsindi) Isi = Mathf.MoveTowards(Isi, 0.35f, dt / (SOGUMA_SURE * 1f));
+            if (AsiriIsindi) Isi = Mathf.MoveTowards(Isi, 0.35f, dt / SOGUMA_SURE);
             // Ates, lazer hedefe gercekten oturmadan baslamaz
             bool ates = Temas && klikBasili && !AsiriIsindi && !Kilitli && maske && maske.Hazir
                         && (transform.position - hedefP).sqrMagnitude < 0.0009f;
@@ -491,7 +491,7 @@ namespace Dovme
             oncekiAtes = ates;
 
             // Isin & efekt
-            var agiz = transform.TransformPoint(merceYerel);
+            var agiz = transform.TransformPoint(mercekYerel);
             if (ates)
             {
                 isin.enabled = true;
