@@ -223,10 +223,10 @@ namespace Dovme
             if (!EYLEM.ContainsKey(aksiyon ?? "") || !maske || !maske.Hazir) return false;
             adet = Mathf.Clamp(adet, 1, 999);
             oyun.Girdi();   // yarışmacı kameraya el verdi
-            float k = ObneRex.KKAyar.Guc(aksiyon);   // eylem başına güç
+            float k = KKAyar.Guc(aksiyon);   // eylem başına güç
             // sureK is shared by all actions and is overwritten on every call. Only GucluUc reads
             // it, within this same call.
-            sureK = ObneRex.KKAyar.Sure(aksiyon);    // eylem başına süre
+            sureK = KKAyar.Sure(aksiyon);    // eylem başına süre
             // Tekrar sayısı adet ile gücün çarpımından bulunur.
             int n = Mathf.Max(1, Mathf.CeilToInt(adet * k - 0.001f));
             // n is the repeat count from gift count times strength, at least 1. The 0.001 keeps a
@@ -345,10 +345,8 @@ namespace Dovme
 
         void TabancaYerlestir(Vector3 p, Vector3 n, float temas)
         {
-            var kafaYonu = -n * 0.8f;
-            var ileri = (p - anaKam.position);
             // Aims mostly into the surface (0.8), leaning 0.2 toward the camera's view direction.
-            ileri = (kafaYonu + ileri.normalized * 0.2f).normalized;
+            var ileri = (-n * 0.8f + (p - anaKam.position).normalized * 0.2f).normalized;
             var yukari = Vector3.ProjectOnPlane(anaKam.up + anaKam.right * 0.4f, ileri).normalized;
             dovmeTabanca.rotation = Quaternion.LookRotation(ileri, yukari) * dtEksen;
             dovmeTabanca.position = p + n * temas;
@@ -414,9 +412,9 @@ namespace Dovme
                 if (t >= 1) { t = 1; bitti = true; }
                 // The zigzag has one cycle per 2 cm of width and at least 3: a 0.085 m photo gets
                 // 4.25 cycles, swinging 42% of the height each side.
-                float teller = Mathf.Max(3, boy.x / 0.02f);
+                float dalga = Mathf.Max(3, boy.x / 0.02f);
                 var tipNokta = yer.p + x * (boy.x * (t - 0.5f))
-                    + y * (boy.y * 0.42f * Mathf.Sin(t * Mathf.PI * 2 * teller));
+                    + y * (boy.y * 0.42f * Mathf.Sin(t * Mathf.PI * 2 * dalga));
                 bool raycastEtti = Physics.Raycast(tipNokta + yer.n * 0.08f, -yer.n, out RaycastHit rh, 0.2f, 64);
                 var tip = raycastEtti ? rh.point : tipNokta;
                 // İğne titremesi.
@@ -478,9 +476,9 @@ namespace Dovme
             if (!rt) yield break;
             // Width grows 1.2 cm per letter, kept between 7 and 15 cm: 5 letters give 9.5 cm, 2
             // letters give 7 cm, 10 letters give 15 cm. The height follows the texture's aspect.
-            float yc = Mathf.Clamp(0.035f + metin.Length * 0.012f, 0.07f, 0.15f);
-            var boy = new Vector2(yc, yc * rt.height / rt.width);
-            if (!TemizYer(yc * 0.55f, out var yer)) { rt.Release(); Destroy(rt); yield break; }
+            float genislik = Mathf.Clamp(0.035f + metin.Length * 0.012f, 0.07f, 0.15f);
+            var boy = new Vector2(genislik, genislik * rt.height / rt.width);
+            if (!TemizYer(genislik * 0.55f, out var yer)) { rt.Release(); Destroy(rt); yield break; }
             oyun.MusteriOlay("isim");
             Sesler.Cal(Sesler.Vin(), 0.4f, 1.3f);
             yield return Bas(rt, false, yer, boy, 0.035f, 2.2f, hiz, ad, avatar);
@@ -515,8 +513,8 @@ namespace Dovme
             // The search radius is 0.6 of the 8.5 cm photo size.
             if (!TemizYer(0.051f, out var yer)) { if (harf) { harf.Release(); Destroy(harf); } yield break; }
             oyun.MusteriOlay("foto");
-            float yc = 0.085f;
-            yield return Bas(resim, true, yer, new Vector2(yc, yc), 0.035f, 2.6f, hiz, ad, avatar);
+            float genislik = 0.085f;
+            yield return Bas(resim, true, yer, new Vector2(genislik, genislik), 0.035f, 2.6f, hiz, ad, avatar);
             Arayuz.Ornek?.Seri(yer.p, null, null, "FOTO DÖVME");
             if (harf) { harf.Release(); Destroy(harf); }
         }
@@ -545,8 +543,8 @@ namespace Dovme
             // Averages normals within 12 cm so a large stamp lies on a smoothed surface.
             foreach (var d in maske.Noktalar) if ((d.p - yer.p).sqrMagnitude < 0.12f * 0.12f) n += d.n;
             if (n.sqrMagnitude > 0.0001f) yer.n = n.normalized;
-            float yc = 0.34f;
-            var boy = new Vector2(yc, yc * ejderha.height / ejderha.width);
+            float genislik = 0.34f;
+            var boy = new Vector2(genislik, genislik * ejderha.height / ejderha.width);
             Lazer.Ornek?.Kilitle(KILIT_SURE);
             oyun.MusteriOlay("ejderha");
             oyun.Plan(oyun.YakinPlan(), 4.5f, true);
@@ -685,8 +683,8 @@ namespace Dovme
                     Cerceve(b.n, out Vector3 hx, out Vector3 hy);
                     hedef += (hx * Mathf.Cos(t * 20f) + hy * Mathf.Sin(t * 20f)) * 0.018f *
                         Mathf.Clamp01(t * 4f - 1f);
-                    if (Physics.Raycast(hedef + b.n * 0.1f, -b.n, out RaycastHit er, 0.25f, 64))
-                        hedef = er.point;
+                    if (Physics.Raycast(hedef + b.n * 0.1f, -b.n, out RaycastHit rh, 0.25f, 64))
+                        hedef = rh.point;
                     nokta = hedef;
                     // The beam starts at the lens centre, then at the head, then at the rig
                     // itself.
