@@ -803,7 +803,7 @@ namespace Dovme
                 yield return null;
             }
             Sesler.Cal(Sesler.Sicrama(), 0.6f, 1f);
-            Sesler.Cal(Sesler.Sogu(), 0.5f, 1f);
+            Sesler.Cal(Sesler.Soguma(), 0.5f, 1f);
             Sac(buhar, omuz, Vector3.up * 0.05f, 0.04f, 20, 1.4f);
             et?.Birak(0.3f);
             t = 0;

@@ -252,8 +252,8 @@ namespace Dovme
                 aci += dt * 5f;
                 // The aim circles at 5 rad/s with a radius swinging between 0.2% and 1% of screen
                 // height, so the beam sweeps around the target rather than holding one pixel.
-                Vector2 dev = new Vector2(Mathf.Cos(aci), Mathf.Sin(aci)) * Screen.height * (0.002f + 0.008f * Mathf.Abs(Mathf.Sin(aci * 0.23f)));
-                Vector2 ekran = (Vector2)kam.WorldToScreenPoint(hedef) + dev;
+                Vector2 sapma = new Vector2(Mathf.Cos(aci), Mathf.Sin(aci)) * Screen.height * (0.002f + 0.008f * Mathf.Abs(Mathf.Sin(aci * 0.23f)));
+                Vector2 ekran = (Vector2)kam.WorldToScreenPoint(hedef) + sapma;
                 // That is half the screen height per second.
                 imlec = Vector2.MoveTowards(imlec, ekran, Screen.height * 0.5f * dt); // insan hızı, ışınlanma değil
                 // The finger goes down only within 3% of screen height of the aim point. It stays

@@ -17,10 +17,10 @@ public static class Sesler
         int n = Mathf.CeilToInt(sure * HZ);
         // The peak starts above zero so that an all-silent buffer does not divide by zero in the
         // normalization below.
-        float[] v = new float[n]; float tep = 0.0001f;
-        for (int i = 0; i < n; i++) { float t = i / (float)HZ; v[i] = f(t, i / (float)n); if (Mathf.Abs(v[i]) > tep) tep = Mathf.Abs(v[i]); }
+        float[] v = new float[n]; float tepe = 0.0001f;
+        for (int i = 0; i < n; i++) { float t = i / (float)HZ; v[i] = f(t, i / (float)n); if (Mathf.Abs(v[i]) > tepe) tepe = Mathf.Abs(v[i]); }
         // Every clip is scaled so its loudest sample is 0.8, whatever the generator's own range.
-        for (int i = 0; i < n; i++) v[i] = v[i] / tep * 0.8f;
+        for (int i = 0; i < n; i++) v[i] = v[i] / tepe * 0.8f;
         h = AudioClip.Create("KK_" + ad, n, 1, HZ, false); h.SetData(v, 0);
         onbellek[ad] = h; return h;
     }
@@ -62,7 +62,7 @@ public static class Sesler
         bool a1 = t < 0.13f, a2 = t > 0.22f && t < 0.35f;
         return (a1 || a2)
             ? Mathf.Sign(Mathf.Sin(2 * Mathf.PI * 1250f * t)) * 0.35f + Mathf.Sin(2 * Mathf.PI * 2500f * t) * 0.2f : 0f; });
-    public static AudioClip Sogu() => Yap("sogu", 0.8f, (t, u) =>
+    public static AudioClip Soguma() => Yap("soguma", 0.8f, (t, u) =>
         Gurultu() * (1 - u) * (1 - u) * 0.8f + Mathf.Sin(2 * Mathf.PI * Mathf.Lerp(700, 300, u) * t) * 0.15f * (1 - u));
     public static AudioClip Motor() => Yap("motor", 1.7f, (t, u) => {
         float zarf = Mathf.Min(1f, t * 5f) * Mathf.Min(1f, (1.7f - t) * 5f);

@@ -64,7 +64,7 @@ namespace Dovme
             rt.name = "Yazi_Damga"; rt.wrapMode = TextureWrapMode.Clamp; rt.useMipMap = true;
             rt.autoGenerateMips = false; rt.filterMode = FilterMode.Trilinear; rt.Create();
 
-            var oncek = RenderTexture.active;
+            var onceki = RenderTexture.active;
             RenderTexture.active = rt;
             GL.Clear(true, true, acikZemin ? Color.white : new Color(0, 0, 0, 0));
             GL.PushMatrix(); GL.LoadPixelMatrix(0, w, 0, h);
@@ -86,7 +86,7 @@ namespace Dovme
             }
             if (bag) GL.End();
             GL.PopMatrix();
-            RenderTexture.active = oncek;
+            RenderTexture.active = onceki;
             rt.GenerateMips();            // mip'li: en küçük LOD'da bile temiz marka
             return rt;
         }
